@@ -44,7 +44,7 @@ namespace UnityEngine
             if (o == null) return;
             o.m_destroyed = true;
             GameObject go = o as GameObject;
-            if (go == null) return;
+            if ((object)go == null) return;
             foreach (Object c in go.m_components) c.m_destroyed = true;
             GameObject.s_live.Remove(go);
         }
