@@ -19,12 +19,10 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; private set; }
         public string Name { get; private set; }
-        public string Version { get; private set; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -59,12 +59,13 @@ namespace Forgekeeper.Tests
         [Fact]
         public void Chests_WithinChestRangeAreUsedNearestFirst()
         {
-            Program.Station("smelter", At(10), Coal, 10, false, Ore, Copper);
-            Container far = Program.Chest(At(20), Ore, 8), near = Program.Chest(At(12), Ore, 8), beyond = Program.Chest(At(45), Ore, 8);
+            Smelter s = Program.Station("smelter", At(10), Coal, 10, false, Ore, Copper);
+            Container far = Program.Chest(At(20), Ore, 8), near = Program.Chest(At(12), Ore, 8, Coal, 5);
+            Program.Chest(At(45), Coal, 30);
             Pass();
             Assert.Equal(0, Held(near, Ore));
             Assert.Equal(6, Held(far, Ore));
-            Assert.Equal(8, Held(beyond, Ore));
+            Assert.Equal(5f, s.GetFuel());
         }
 
         [Fact]
@@ -91,6 +92,7 @@ namespace Forgekeeper.Tests
             Assert.Equal(100, Held(c, Wood));
             Assert.Equal(10, Held(c, FineWood));
             Assert.Equal(149, Held(c, Stone));
+            Assert.DoesNotContain("PROBLEM", Log.ToString());
         }
 
         [Fact]

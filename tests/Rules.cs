@@ -69,7 +69,7 @@ namespace Forgekeeper.Tests
             Plugin.DetailedLog.Value = true;
             Smelter s = Program.Station("smelter", At(10), Coal, 10, false, Ore, Copper);
             var chests = new List<Container>();
-            for (int i = 0; i < 8; i++) chests.Add(Program.Chest(At(12), Ore, 5));
+            for (int i = 0; i < 8; i++) chests.Add(Program.Chest(At(i < 7 ? 12 : 30), Ore, 5));
             chests[0].m_wagon = chests[0].gameObject.AddComponent<Wagon>();
             chests[1].transform.parent = new GameObject("ship").AddComponent<Ship>().transform;
             chests[2].gameObject.AddComponent<TombStone>();
@@ -78,7 +78,7 @@ namespace Forgekeeper.Tests
             chests[5].GetComponent<ZNetView>().GetZDO().SetOwner(99);
             chests[6].m_private = true;
             GameObject ward = new GameObject("guard_stone");
-            ward.transform.position = At(12);
+            ward.transform.position = At(30);
             ward.AddComponent<PrivateArea>();
             Pass();
             Assert.Equal(0, s.GetQueueSize());
