@@ -95,16 +95,23 @@ namespace Forgekeeper.Tests
             Assert.DoesNotContain("PROBLEM", Log.ToString());
         }
 
+        // What does not fit stays in the station until a chest has room.
         [Fact]
         public void StoredOutput_TheStationsStackGoesIntoTheChests()
         {
             Smelter s = Program.Station("blast_furnace", At(5), null, 10, true, Ore, Copper);
             ZDO z = s.GetComponent<ZNetView>().GetZDO();
             z.Set(ZDOVars.s_spawnOre, "CopperOre");
-            z.Set(ZDOVars.s_spawnAmount, 12);
-            Container c = Program.Chest(At(6));
+            z.Set(ZDOVars.s_spawnAmount, 80);
+            Container full = Program.Chest(At(6), Stone, 350);
             Pass();
-            Assert.Equal(12, Held(c, Copper));
+            Assert.Equal(50, Held(full, Copper));
+            Assert.Equal(30, z.GetInt(ZDOVars.s_spawnAmount, 0));
+            Assert.Equal("CopperOre", z.GetString(ZDOVars.s_spawnOre, ""));
+
+            Container empty = Program.Chest(At(7));
+            Pass();
+            Assert.Equal(30, Held(empty, Copper));
             Assert.Equal("", z.GetString(ZDOVars.s_spawnOre, "none"));
             Assert.Equal(0, z.GetInt(ZDOVars.s_spawnAmount, -1));
         }

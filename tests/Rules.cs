@@ -110,20 +110,6 @@ namespace Forgekeeper.Tests
             Assert.Contains("[Warning:Forgekeeper] [forge][check] PROBLEM  smelter: 20 Coal as fuel: fuel 0 -> 10 (max 20)", Log.ToString());
         }
 
-        [Fact]
-        public void Stack_WhatDoesNotFitStaysInTheStation()
-        {
-            Smelter s = Program.Station("blast_furnace", At(5), null, 10, true, Ore, Copper);
-            ZDO z = s.GetComponent<ZNetView>().GetZDO();
-            z.Set(ZDOVars.s_spawnOre, "CopperOre");
-            z.Set(ZDOVars.s_spawnAmount, 80);
-            Container c = Program.Chest(At(6), Stone, 350);
-            Pass();
-            Assert.Equal(50, Held(c, Copper));
-            Assert.Equal(30, z.GetInt(ZDOVars.s_spawnAmount, 0));
-            Assert.Equal("CopperOre", z.GetString(ZDOVars.s_spawnOre, ""));
-        }
-
         // A pile that no single chest takes whole, and one of another game, stay on the ground.
         [Fact]
         public void Piles_TooBigForAnyChestOrOfAnotherGame_StayLying()
