@@ -76,8 +76,11 @@ public static class Program
         {
             GameObject go = new GameObject(i == 0 ? name : name + "(Clone)");
             go.transform.position = at;
-            if (i == 1) go.AddComponent<Piece>();
-            if (i == 1) go.AddComponent<ZNetView>();
+            if (i == 1)
+            {
+                go.AddComponent<Piece>();
+                go.AddComponent<ZNetView>();
+            }
             built = go.AddComponent<Smelter>();
             built.m_fuelItem = fuel;
             built.m_maxFuel = fuel != null ? 20 : 0;

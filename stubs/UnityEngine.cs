@@ -57,7 +57,7 @@ namespace UnityEngine
             {
                 if (go is T) found.Add(go as T);
                 foreach (Component c in go.m_components)
-                    if (c is T) found.Add(c as T);
+                    if (c is T && c != null) found.Add(c as T);
             }
             return found.ToArray();
         }
