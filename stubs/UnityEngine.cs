@@ -256,7 +256,10 @@ namespace UnityEngine
         {
             int mask = 0;
             foreach (string n in layerNames)
-                if (NameToLayer(n) >= 0) mask |= 1 << NameToLayer(n);
+            {
+                int layer = NameToLayer(n);
+                if (layer >= 0) mask |= 1 << layer;
+            }
             return mask;
         }
     }
