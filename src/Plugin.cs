@@ -242,9 +242,8 @@ namespace Forgekeeper
             int amount = Take(chests, prefab, need, name);
             if (amount <= 0) return;
 
-            int i;
             // One RPC per item, because each call adds a single item.
-            for (i = 0; i < amount; i++) nv.InvokeRPC("RPC_AddFuel");
+            for (int i = 0; i < amount; i++) nv.InvokeRPC("RPC_AddFuel");
 
             float now = (float)FuelM.Invoke(s, null);
             // Fuel is a float, so the change is rounded before it is compared with the number of
@@ -278,8 +277,7 @@ namespace Forgekeeper
                 int amount = Take(chests, from, free, name);
                 if (amount <= 0) continue;
 
-                int i;
-                for (i = 0; i < amount; i++) nv.InvokeRPC("RPC_AddOre", from, false);
+                for (int i = 0; i < amount; i++) nv.InvokeRPC("RPC_AddOre", from, false);
                 int after = (int)QueueSizeM.Invoke(s, null);
 
                 Check(name, after - before == amount, amount + " " + from + " put in: queue " + before
